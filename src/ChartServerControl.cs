@@ -195,7 +195,7 @@ namespace Xceed.Chart.Server
 		}
 
 		[ EditorBrowsableAttribute( EditorBrowsableState.Never ) ]
-		public void OnInvokeBackground()
+		public void OnInvokeControlBackground()
 		{
 			if( ControlBackground == null )
 				return;
@@ -978,6 +978,9 @@ namespace Xceed.Chart.Server
 					SaveLogWarningMessage( "ChartServerControl deleted a non-expired file [" + oldest.FullName + "]" );
 				}
 
+				// The totals count only what stays, so the loop stops once the limits are met.
+				fileCount--;
+				totalSize -= oldest.Length;
 				oldest.Delete();
 			}
 			while( fileCount > settings.MaxTempFilesCount || totalSize > settings.MaxTempDirectorySize * 1024 );
