@@ -1,8 +1,8 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="Xceed.Chart.Server" %>
 <script runat="server">
-	// Query: remote (out-of-process rendering), password, state (SaveChartState), click
-	// (handles ControlBackground), label (added on the first request).
+	// Query: remote (out-of-process rendering), password, state (SaveChartState), save
+	// (SaveChartStateToTempFile), click (handles ControlBackground), label (added on the first request).
 	ChartServerControl m_Chart;
 
 	void Page_Init( object sender, EventArgs e )
@@ -23,6 +23,8 @@
 	{
 		if( !IsPostBack && Request[ "label" ] != null )
 			m_Chart.Labels.Add( Request[ "label" ] );
+		if( Request[ "save" ] != null )
+			m_Chart.SaveChartStateToTempFile();
 	}
 
 	void Page_PreRender( object sender, EventArgs e )
