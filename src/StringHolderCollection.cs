@@ -10,7 +10,6 @@ namespace Xceed.Chart.Server
 	{
 		public void LoadFromStream( Stream stream )
 		{
-			Clear();
 			MemoryStream ms = new MemoryStream();
 			stream.CopyTo( ms );
 			string sHex = BitConverter.ToString( ms.ToArray() ).Replace( "-", "" );
