@@ -54,14 +54,13 @@ namespace Xceed.Chart.Server.Tests
 		}
 
 		// The picture file that the page's <img> names, checked to be of the control's size.
-		public string AssertPicture( string sPage, string sSourcePattern )
+		public void AssertPicture( string sPage, string sSourcePattern )
 		{
 			Match match = Regex.Match( sPage, "<img id=\"Chart\" src=\"(" + sSourcePattern + ")\"" );
 			Assert.True( match.Success, sPage );
 			string sPath = Path.Combine( SiteDirectory, match.Groups[ 1 ].Value.TrimStart( '/' ) );
 			using( Bitmap bitmap = new Bitmap( sPath ) )
 				Assert.Equal( new Size( 300, 200 ), bitmap.Size );
-			return sPath;
 		}
 
 		public void Dispose()
