@@ -459,9 +459,12 @@ namespace Xceed.Chart.Server
 		public object ConnectToRemoteObject( Type objType, String sConnectionURL )
 		{
 			// A fresh HTTP channel is registered only around GetObject and unregistered in
-			// finally, so no channel stays registered after the call, even on failure.
+			// finally, so no channel stays registered after the call, even on failure. It has an
+			// empty name, so the channels of concurrent requests do not collide.
 			object rObject = null;
-			HttpChannel httpChannel = new HttpChannel();
+			System.Collections.Hashtable properties = new System.Collections.Hashtable();
+			properties[ "name" ] = "";
+			HttpChannel httpChannel = new HttpChannel( properties, null, null );
 			try
 			{
 				ChannelServices.RegisterChannel( httpChannel );
@@ -840,6 +843,11 @@ namespace Xceed.Chart.Server
 				// indices array must match the method's parameter count or the call fails and is
 				// swallowed.
 				this.GetType().InvokeMember( "OnInvoke" + sName.ToString(), bindingFlags, new ChartEventBinder(), this, arrIndexers );
+			}
+			catch( TargetInvocationException )
+			{
+				// The handler itself failed: its exception reaches the page.
+				throw;
 			}
 			catch( Exception )
 			{

@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Reflection;
+using System.Threading;
+using Xceed.Chart.Server.Service;
 using Xunit;
 
 namespace Xceed.Chart.Server.Tests
@@ -28,6 +31,38 @@ namespace Xceed.Chart.Server.Tests
 			m_Params = null;
 			control.RaisePostBackEvent( "256,x" );
 			Assert.Null( m_Params );
+
+			control.ControlBackground += new EventHandler( OnChartEventFails );
+			Assert.Throws<TargetInvocationException>( delegate { control.RaisePostBackEvent( "128" ); } );
+		}
+
+		[ Fact ]
+		public void ConcurrentRequestsConnectToTheRendererService()
+		{
+			ChartServerControl control = new ChartServerControl( GetType() );
+			ArrayList errors = ArrayList.Synchronized( new ArrayList() );
+			Thread[] threads = new Thread[ 8 ];
+			for( int nThread = 0; nThread < threads.Length; nThread++ )
+			{
+				threads[ nThread ] = new Thread( delegate()
+				{
+					for( int nCall = 0; nCall < 50; nCall++ )
+					{
+						try
+						{
+							control.ConnectToRemoteObject( typeof( ChartRendererServiceManagerRC ), "http://127.0.0.1:18085/ChartRendererServiceManagerRC" );
+						}
+						catch( Exception e )
+						{
+							errors.Add( e.Message );
+						}
+					}
+				} );
+				threads[ nThread ].Start();
+			}
+			foreach( Thread thread in threads )
+				thread.Join();
+			Assert.Empty( errors );
 		}
 
 		[ Fact ]
@@ -44,6 +79,11 @@ namespace Xceed.Chart.Server.Tests
 		private void OnChartEvent( object sender, EventArgs e )
 		{
 			m_Params = ( (ParamMapEventArgs)e ).Params;
+		}
+
+		private void OnChartEventFails( object sender, EventArgs e )
+		{
+			throw new InvalidOperationException( "The handler failed." );
 		}
 
 		private Hashtable m_Params;
