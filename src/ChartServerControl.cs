@@ -73,6 +73,8 @@ namespace Xceed.Chart.Server
 
 			if( m_Chart != null )
 				m_Chart.Dispose();
+
+			base.Dispose();
 		}
 
 		#endregion
@@ -442,9 +444,10 @@ namespace Xceed.Chart.Server
 				if( !modifyXMLConfiguration )
 					m_ServerConfiguration = (ServerConfiguration)m_ServerConfiguration.Clone();
 
-				// HttpContext.Current is used without a null check here, so a configuration
-				// section found at design time with no HTTP context would throw.
-				m_ServerConfiguration.ConfigureServerDependendProperties( HttpContext.Current.Server );
+				if( HttpContext.Current != null )
+				{
+					m_ServerConfiguration.ConfigureServerDependendProperties( HttpContext.Current.Server );
+				}
 			}
 		}
 
@@ -936,9 +939,11 @@ namespace Xceed.Chart.Server
 					System.Diagnostics.EventLog.CreateEventSource( "ChartServerControl", "Application" );
 				}
 
-				System.Diagnostics.EventLog log = new System.Diagnostics.EventLog();
-				log.Source = "ChartServerControl";
-				log.WriteEntry( message, EventLogEntryType.Warning );
+				using( System.Diagnostics.EventLog log = new System.Diagnostics.EventLog() )
+				{
+					log.Source = "ChartServerControl";
+					log.WriteEntry( message, EventLogEntryType.Warning );
+				}
 			}
 
 			catch
