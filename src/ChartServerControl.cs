@@ -509,11 +509,11 @@ namespace Xceed.Chart.Server
 						{
 							ChartRendererManagerRC rendererManager = (ChartRendererManagerRC)ConnectToRemoteObject( typeof( ChartRendererManagerRC ), rendererInfo.ConnectionURL );
 
-							MemoryStream stateSteam = new MemoryStream();
-							State.SaveToStream( stateSteam );
-							stateSteam.Seek( 0, SeekOrigin.Begin );
+							MemoryStream stateStream = new MemoryStream();
+							State.SaveToStream( stateStream );
+							stateStream.Seek( 0, SeekOrigin.Begin );
 
-							ChartRenderRequest request = new ChartRenderRequest( response, dimensions, stateSteam.ToArray(),
+							ChartRenderRequest request = new ChartRenderRequest( response, dimensions, stateStream.ToArray(),
 								this.ServerConfiguration.GeneralSettings.TempDirectory, GetPhysicalTempDirectory(),
 								response.RequiresSubscribedEventsCache() ? GetSubscribedEvents() : 0, response.RequiresSubscribedEventsCache() ? GetPostbackEventTemplate() : null );
 
@@ -743,9 +743,9 @@ namespace Xceed.Chart.Server
 
 				// Events without a ChartElement member of the same name are skipped, so they never
 				// add to the mask.
-				foreach( EventInfo oCredentials in this.GetType().GetEvents() )
+				foreach( EventInfo oEventInfo in this.GetType().GetEvents() )
 				{
-					sEventName = oCredentials.Name;
+					sEventName = oEventInfo.Name;
 					BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.GetField;
 					// The event's backing delegate is read as a field; a non-null value means at
 					// least one handler is attached.
@@ -809,13 +809,13 @@ namespace Xceed.Chart.Server
 
 			//	The names were generated in respect to the values in the enumerator.
 			//	We need to map the two accordingly.
-			for( int nIter1 = 0; nIter1 < arrNames.Length; nIter1++ )
+			for( int nIter = 0; nIter < arrNames.Length; nIter++ )
 			{
 				// Names and values are read in the same enum order, so index nIter in both arrays
 				// refers to the same member.
-				if( (ChartElement)arrValues.GetValue( nIter1 ) == objDesc.m_nChartElement )
+				if( (ChartElement)arrValues.GetValue( nIter ) == objDesc.m_nChartElement )
 				{
-					sName = arrNames[ nIter1 ];
+					sName = arrNames[ nIter ];
 					break;
 				}
 			}
@@ -831,9 +831,9 @@ namespace Xceed.Chart.Server
 				object[] arrIndexers;
 				if( objDesc.m_arrIndices != null )
 				{
-					int nLenght = objDesc.m_arrIndices.Length;
-					arrIndexers = new object[ nLenght ];
-					for( int nIter = 0; nIter < nLenght; nIter++ )
+					int nLength = objDesc.m_arrIndices.Length;
+					arrIndexers = new object[ nLength ];
+					for( int nIter = 0; nIter < nLength; nIter++ )
 						arrIndexers[ nIter ] = objDesc.m_arrIndices[ nIter ];
 				}
 				else
