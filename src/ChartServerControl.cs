@@ -615,8 +615,7 @@ namespace Xceed.Chart.Server
 		{
 			object[] aState = new object[ 2 ];
 
-			object baseState = base.SaveViewState();
-			aState[ 0 ] = baseState;
+			aState[ 0 ] = base.SaveViewState();
 			// Each save writes a new GUID-named file, so every round trip leaves one more state
 			// file behind for CleanUpTempFiles to remove.
 			if( EnableViewState && ( m_bSaveChartState ) )
@@ -651,12 +650,7 @@ namespace Xceed.Chart.Server
 			if( obj is StringHolderCount )
 				m_StringHolderCollection.Insert( 0, obj );
 			if( obj is StringHolder )
-			{
-				if( m_StringHolderCollection == null )
-					m_StringHolderCollection = new StringHolderCollection();
-
 				m_StringHolderCollection.Add( obj );
-			}
 
 			if( m_StringHolderCollection.Count != 0 &&
 				m_StringHolderCollection[ 0 ] is StringHolderCount )
@@ -722,10 +716,7 @@ namespace Xceed.Chart.Server
 			// An empty result stays empty; any other result is made to start with a slash.
 			if( ( result.Length != 0 ) && ( result[ 0 ] != '/' ) )
 			{
-				StringBuilder sbTemp = new StringBuilder();
-				sbTemp.Append( "/" );
-				sbTemp.Append( result );
-				result = sbTemp.ToString();
+				result = "/" + result;
 			}
 			return result;
 		}
@@ -805,7 +796,7 @@ namespace Xceed.Chart.Server
 			//	This code tries to call via reflection the corresponding method according with the C# naming convention.
 			String[] arrNames = Enum.GetNames( typeof( ChartElement ) );
 			Array arrValues = Enum.GetValues( typeof( ChartElement ) );
-			Object sName = null;
+			String sName = null;
 
 			//	The names were generated in respect to the values in the enumerator.
 			//	We need to map the two accordingly.
@@ -845,7 +836,7 @@ namespace Xceed.Chart.Server
 				// renaming an enum member or an OnInvoke method silently breaks that event; the
 				// indices array must match the method's parameter count or the call fails and is
 				// swallowed.
-				this.GetType().InvokeMember( "OnInvoke" + sName.ToString(), bindingFlags, new ChartEventBinder(), this, arrIndexers );
+				this.GetType().InvokeMember( "OnInvoke" + sName, bindingFlags, new ChartEventBinder(), this, arrIndexers );
 			}
 			catch( TargetInvocationException )
 			{
@@ -886,8 +877,7 @@ namespace Xceed.Chart.Server
 				long fileCount = 0;
 				long totalSize = 0;
 				TimeSpan ts = new TimeSpan( 0 );
-				TimeSpan expireTimeSpan = new TimeSpan( 0 );
-				expireTimeSpan = settings.ExpireSpan;
+				TimeSpan expireTimeSpan = settings.ExpireSpan;
 				DateTime created;
 				// Get the current time (don't want to keep resetting local clock, want a common timebase...)
 
